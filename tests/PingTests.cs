@@ -12,7 +12,7 @@ namespace CWPlus.Tests;
 // Team pings: the camera at (0,1,0) looks along +z at the crate's face at z = 11.
 public class PingTests
 {
-    private static Transform Root => Engine.Objects.First(g => g.name == "CWPlus_Runner").transform.Find("CWPlus_Canvas/Root");
+    private static Transform Root => TestHost.Overlay;
 
     // A new scene, with the pings of earlier tests gone.
     private static Scene Start()

@@ -3,6 +3,7 @@
 // on a new scene with the settings that tests turn back at their defaults.
 using System;
 using System.IO;
+using System.Linq;
 using Example;
 using UnityEngine;
 
@@ -21,6 +22,9 @@ internal static class TestHost
         File.WriteAllText(ConfigFile, "[4 - Joueurs]\nPositionSurBarre = 0.25\n");
         Host.LoadPlugin(Folder);
     }
+
+    // The plug-in's full-screen overlay, under the Runner.
+    public static Transform Overlay => Engine.Objects.First(g => g.name == "CWPlus_Runner").transform.Find("CWPlus_Canvas/Root");
 
     public static Scene NewScene()
     {
