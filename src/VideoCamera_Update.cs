@@ -18,12 +18,14 @@ internal static class VideoCamera_Update
 {
 	private static void Postfix(VideoCamera __instance)
 	{
-		if (!Cfg.CameraOn.Value) return;
+		// A label built earlier is hidden while the option is off or the recording UI is hidden, and
+		// shown again once both are back.
+		if (!Cfg.CameraOn.Value) { Show(__instance, false); return; }
 
 		try
 		{
 			var rec = RecUI(__instance);
-			if (rec == null || !rec.activeInHierarchy) return;
+			if (rec == null || !rec.activeInHierarchy) { Show(__instance, false); return; }
 
 			var info = Info(__instance);
 			if (info == null) return;
@@ -36,6 +38,7 @@ internal static class VideoCamera_Update
 				Texts[__instance] = text;
 				if (text == null) return;
 			}
+			Show(__instance, true);
 
 			// Rounds up and clamps at zero: 125.3 seconds left gives 126, shown as 2:06, and a
 			// negative time shows 0:00.
@@ -57,6 +60,12 @@ internal static class VideoCamera_Update
 		AccessTools.FieldRefAccess<VideoCamera, VideoInfoEntry>("m_recorderInfoEntry");
 
 	private static readonly Dictionary<VideoCamera, TextMeshProUGUI> Texts = [];
+
+	private static void Show(VideoCamera camera, bool on)
+	{
+		if (Texts.TryGetValue(camera, out var text) && text != null && text.gameObject.activeSelf != on)
+			text.gameObject.SetActive(on);
+	}
 
 	private static TextMeshProUGUI? Create(GameObject rec)
 	{
