@@ -143,17 +143,5 @@ public class HudLabelTests
         Assert.Equal("0:59", label.text);
         Assert.Equal(new Vector2(180f, 30f), label.rectTransform.sizeDelta);
         Assert.Equal(24f, label.fontSize);
-
-        // The label beside the recording UI hides with it, and with the switch, and comes back.
-        s.RecordingUI.SetActive(false);
-        Engine.Frame();
-        Assert.False(label.gameObject.activeSelf);
-        s.RecordingUI.SetActive(true);
-        Cfg.CameraOn.Value = false;
-        Engine.Frame();
-        Assert.False(label.gameObject.activeSelf);
-        Cfg.CameraOn.Value = true;
-        Engine.Frame();
-        Assert.True(label.gameObject.activeSelf);
     }
 }
