@@ -20,12 +20,12 @@ internal static class VideoCamera_Update
 	{
 		// A label built earlier is hidden while the option is off or the recording UI is hidden, and
 		// shown again once both are back.
-		if (!Cfg.CameraOn.Value) { Show(__instance, false); return; }
+		if (!Cfg.CameraOn.Value) { Hide(__instance); return; }
 
 		try
 		{
 			var rec = RecUI(__instance);
-			if (rec == null || !rec.activeInHierarchy) { Show(__instance, false); return; }
+			if (rec == null || !rec.activeInHierarchy) { Hide(__instance); return; }
 
 			var info = Info(__instance);
 			if (info == null) return;
@@ -38,7 +38,7 @@ internal static class VideoCamera_Update
 				Texts[__instance] = text;
 				if (text == null) return;
 			}
-			Show(__instance, true);
+			if (!text.gameObject.activeSelf) text.gameObject.SetActive(true);
 
 			// Rounds up and clamps at zero: 125.3 seconds left gives 126, shown as 2:06, and a
 			// negative time shows 0:00.
@@ -61,10 +61,10 @@ internal static class VideoCamera_Update
 
 	private static readonly Dictionary<VideoCamera, TextMeshProUGUI> Texts = [];
 
-	private static void Show(VideoCamera camera, bool on)
+	private static void Hide(VideoCamera camera)
 	{
-		if (Texts.TryGetValue(camera, out var text) && text != null && text.gameObject.activeSelf != on)
-			text.gameObject.SetActive(on);
+		if (Texts.TryGetValue(camera, out var text) && text != null && text.gameObject.activeSelf)
+			text.gameObject.SetActive(false);
 	}
 
 	private static TextMeshProUGUI? Create(GameObject rec)
