@@ -89,7 +89,7 @@ internal class BatteryBar
 		rt.offsetMin = Vector2.zero;
 		rt.offsetMax = Vector2.zero;
 		bar._root.AddComponent<Image>().color = new Color(0f, 0f, 0f, 0.55f);
-		_ = bar._root.GetComponent<Image>().raycastTarget = false;
+		bar._root.GetComponent<Image>().raycastTarget = false;
 
 		var fill = new GameObject("Fill", typeof(RectTransform));
 		bar._fill = (RectTransform)fill.transform;
@@ -100,7 +100,7 @@ internal class BatteryBar
 		bar._fill.offsetMax = Vector2.zero;
 		bar._fillImg = fill.AddComponent<Image>();
 		bar._fillImg.color = Gold;
-		_ = bar._fillImg.raycastTarget = false;
+		bar._fillImg.raycastTarget = false;
 
 		// Let a curved UI above the slot pick up the new graphics.
 		var curvedSettings = slotUI.GetComponentInParent<CurvedUISettings>();
