@@ -658,7 +658,7 @@ namespace CWPlus
             int count = EmoteWheel.PageItemCount;
             // Pages hold eight items each: page 2 starts at learned item 16 and uses count items
             // from there, so count must not exceed what EmoteWheel.Learned holds from that index.
-            int baseIdx = EmoteWheel.Page * 8;
+            int baseIdx = EmoteWheel.Page * EmoteWheel.PerPage;
             // Up to four options use a radius of 150, larger pages 190.
             float radius = count <= 4 ? 150f : 190f;
 
