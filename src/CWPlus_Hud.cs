@@ -97,15 +97,15 @@ internal static class HotbarUI_Set
 		for (var i = 0; i < 2; i++)
 		{
 			// Clone while the original is inactive so the copy's Awake runs only once it is set up.
-			bool b = original.activeSelf;
+			bool wasActive = original.activeSelf;
 			original.SetActive(false);
 			var go = Object.Instantiate(original, original.transform.parent);
 			// The original's active state is restored right after cloning.
-			original.SetActive(b);
+			original.SetActive(wasActive);
 			go.name = "CWPlus_Slot" + (4 + i);
 
 			// The clone must not keep the original's layout helpers.
-			foreach (var acss in go.GetComponentsInChildren<AspectRatioUISetter>(true)) Object.DestroyImmediate(acss);
+			foreach (var setter in go.GetComponentsInChildren<AspectRatioUISetter>(true)) Object.DestroyImmediate(setter);
 
 			// Nor a charge bar copied from the original.
 			var bat = go.transform.Find(BatteryBar.ChildName);
@@ -130,22 +130,22 @@ internal static class HotbarUI_Set
 		if (p == null || b.parent != p) return;
 
 		// Under a layout group the slots cannot be moved one by one; the whole bar is shifted instead.
-		bool overflow = p.GetComponent<LayoutGroup>() != null;
+		bool inLayoutGroup = p.GetComponent<LayoutGroup>() != null;
 
-		// res is true only on the call where the screen size differs from the last one seen.
-		bool res = st.ResW != Screen.width || st.ResH != Screen.height;
+		// resized is true only on the call where the screen size differs from the last one seen.
+		bool resized = st.ResW != Screen.width || st.ResH != Screen.height;
 		st.ResW = Screen.width;
 		st.ResH = Screen.height;
 
-		if (overflow)
+		if (inLayoutGroup)
 		{
 			var grandparent = p.parent;
 			if (grandparent == null) return;
 			// A negative setting means the default shift.
-			float mode = Cfg.ShiftSlots.Value < 0f ? 1f : Cfg.ShiftSlots.Value;
+			float barShift = Cfg.ShiftSlots.Value < 0f ? 1f : Cfg.ShiftSlots.Value;
 			// An aspect-ratio helper may move the bar when the resolution changes, so measure again then.
-			bool wide = p.GetComponent<AspectRatioUISetter>() != null;
-			if (!st.HasBase || (res && wide))
+			bool barAspect = p.GetComponent<AspectRatioUISetter>() != null;
+			if (!st.HasBase || (resized && barAspect))
 			{
 				// Step is measured in the grandparent's space because the parent itself moves.
 				// Base0 is the bar's first position, so every call sets the same offset rather
@@ -155,16 +155,16 @@ internal static class HotbarUI_Set
 				st.HasBase = true;
 			}
 
-			// With the default mode 1, Base0 (0,0) and Step (100,0) put the bar at (-100,0), one
+			// With the default shift 1, Base0 (0,0) and Step (100,0) put the bar at (-100,0), one
 			// slot spacing back.
-			p.localPosition = st.Base0 - st.Step * mode;
+			p.localPosition = st.Base0 - st.Step * barShift;
 			return;
 		}
 
 		// A negative setting means the default shift.
-		float m = Cfg.ShiftSlots.Value < 0f ? 2f : Cfg.ShiftSlots.Value;
-		bool w = a.GetComponent<AspectRatioUISetter>() != null;
-		if (!st.HasBase || (res && w))
+		float shift = Cfg.ShiftSlots.Value < 0f ? 2f : Cfg.ShiftSlots.Value;
+		bool slotAspect = a.GetComponent<AspectRatioUISetter>() != null;
+		if (!st.HasBase || (resized && slotAspect))
 		{
 			st.Base0 = a.localPosition;
 			st.Step = b.localPosition - a.localPosition;
@@ -174,11 +174,11 @@ internal static class HotbarUI_Set
 		// Stock slots are shifted too so the five stay evenly spaced.
 		for (var i = 0; i < 3 && i < ui.slots.Length; i++)
 			if (ui.slots[i] != null && ui.slots[i].transform.parent == p)
-				ui.slots[i].transform.localPosition = st.Base0 + st.Step * (i - m);
+				ui.slots[i].transform.localPosition = st.Base0 + st.Step * (i - shift);
 
-		// The clones continue the row: with the default m = 2, the stock slots sit at steps -2, -1
+		// The clones continue the row: with the default shift 2, the stock slots sit at steps -2, -1
 		// and 0 from Base0 and the clones at 1 and 2.
-		for (var i = 0; i < 2; i++) st.Extra[i].transform.localPosition = st.Base0 + st.Step * (3 + i - m);
+		for (var i = 0; i < 2; i++) st.Extra[i].transform.localPosition = st.Base0 + st.Step * (3 + i - shift);
 	}
 }
 
