@@ -89,30 +89,30 @@ internal static class VideoCamera_Update
 			rt.sizeDelta = new Vector2(Mathf.Max(200f, source.rectTransform.rect.width * 2f), source.rectTransform.rect.height);
 
 			// Sit just right of the source text's ink, vertically centred on it.
-			var fontSize = source.fontSize * 0.5f;
-			rt.position = source.transform.TransformPoint(new Vector3(bounds.max.x + fontSize, bounds.center.y, 0f));
+			var gap = source.fontSize * 0.5f;
+			rt.position = source.transform.TransformPoint(new Vector3(bounds.max.x + gap, bounds.center.y, 0f));
 		}
 		else
 		{
 			// Fallback: copy any TextMeshProUGUI under the root and size it from the recording UI's rect.
-			var canvas = rec.transform.root.GetComponentInChildren<TextMeshProUGUI>(true);
-			var border = rec.transform as RectTransform;
-			if (canvas == null || border == null) return null;
+			var anyText = rec.transform.root.GetComponentInChildren<TextMeshProUGUI>(true);
+			var recRect = rec.transform as RectTransform;
+			if (anyText == null || recRect == null) return null;
 
-			go = Object.Instantiate(canvas.gameObject, rec.transform.parent, false);
+			go = Object.Instantiate(anyText.gameObject, rec.transform.parent, false);
 			go.name = "CWPlus_FilmLeft";
 			text = go.GetComponent<TextMeshProUGUI>();
 			var mine = text.rectTransform;
-			mine.localRotation = border.localRotation;
+			mine.localRotation = recRect.localRotation;
 			mine.localScale = Vector3.one;
 			mine.pivot = new Vector2(0f, 0.5f);
 			// With no source to copy, a width of six times the recording UI's height and a font
 			// size of 0.8 of that height keep the label in proportion.
-			mine.sizeDelta = new Vector2(border.rect.height * 6f, border.rect.height);
-			text.fontSize = border.rect.height * 0.8f;
+			mine.sizeDelta = new Vector2(recRect.rect.height * 6f, recRect.rect.height);
+			text.fontSize = recRect.rect.height * 0.8f;
 
-			var half = border.rect;
-			mine.position = rec.transform.TransformPoint(new Vector3(half.xMax + half.height * 0.3f, half.center.y, 0f));
+			var area = recRect.rect;
+			mine.position = rec.transform.TransformPoint(new Vector3(area.xMax + area.height * 0.3f, area.center.y, 0f));
 		}
 
 		// The copy must not carry over layout helpers or child objects of the original.
